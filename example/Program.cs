@@ -88,7 +88,7 @@ public static class Host
         {
             displayName,
             $"  body: material {body.sharedMaterial?.name}, shader {body.sharedMaterial?.shader?.name}, mesh {body.sharedMesh?.name}",
-            $"  hidden: {string.Join(", ", renderers.Where(r => !r.gameObject.activeSelf).Select(r => r.gameObject.name))}",
+            $"  hidden: {string.Join(", ", renderers.Where(r => !r.gameObject.activeSelf).Select(r => r.gameObject.name).DefaultIfEmpty("none"))}",
         }.ToList();
         foreach (var bone in model.GetComponentsInChildren<Transform>(true).Where(t => Bones.Contains(t.gameObject.name)))
             foreach (var piece in model.GetComponentsInChildren<DynamicBone>(true).Where(d => d.transform.parent == bone))

@@ -59,14 +59,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new()
         {
             var instance = new T();
-            try
-            {
-                typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(instance, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
+            typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(instance, null);
             return instance;
         }
     }

@@ -103,7 +103,7 @@ namespace AsrielMage.Tests
             var log = BuildSkinsFor(body).Trim().Split('\n');
 
             Assert.Equal(3, log.Length);
-            Assert.All(log, line => Assert.Contains($"[Warning:Asriel Mage] Failed to add \"", line));
+            Assert.All(log, line => Assert.Contains("[Warning:Asriel Mage] Failed to add \"", line));
             Assert.All(log, line => Assert.Contains(warning, line));
         }
 

@@ -77,8 +77,11 @@ namespace MonoMod.RuntimeDetour.HookGen
             return false;
         }
 
-        private static object CallHooks(MethodBase method, object self, object[] args) =>
-            Call(method, hooks[method].ToArray(), hooks[method].Count - 1, self, args);
+        private static object CallHooks(MethodBase method, object self, object[] args)
+        {
+            var methodHooks = hooks[method].ToArray();
+            return Call(method, methodHooks, methodHooks.Length - 1, self, args);
+        }
 
         // Calls hook number index (the last one added is outermost), or below the first one the body.
         private static object Call(MethodBase method, Delegate[] methodHooks, int index, object self, object[] args)

@@ -55,15 +55,11 @@ namespace MonoMod.RuntimeDetour.HookGen
             harmony.Unpatch(method, HarmonyPatchType.Prefix, harmony.Id);
         }
 
+        // Harmony gives no __result to a void method; the result of its hooks is dropped.
         private static bool VoidPrefix(MethodBase __originalMethod, object __instance, object[] __args)
         {
-            if (ownBody == __originalMethod)
-            {
-                ownBody = null;
-                return true;
-            }
-            CallHooks(__originalMethod, __instance, __args);
-            return false;
+            object result = null;
+            return ValuePrefix(__originalMethod, __instance, __args, ref result);
         }
 
         private static bool ValuePrefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)

@@ -716,49 +716,49 @@ namespace AsrielMage
                 AsrielSkinDefTailBaseModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Tail", 0.2f, null, 0.05f, null, 0.8f, null, 0.8f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCape1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCape1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1L", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCape1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1R", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefEar1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1L", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefEar1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1R", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefHair1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair1", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefHair2Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair2", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 // Same physics values as the matching uncaped-skin pieces, so the caped and
@@ -766,98 +766,98 @@ namespace AsrielMage
                 AsrielCapeSkinDefTailBaseModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Tail", 0.2f, null, 0.05f, null, 0.8f, null, 0.8f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefCape1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefCape1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1L", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefCape1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1R", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefEar1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1L", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefEar1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1R", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefHair1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair1", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielCapeSkinDefHair2Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair2", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 // Same values again for the third skin.
                 AsrielSkinDefCuteTailBaseModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Tail", 0.2f, null, 0.05f, null, 0.8f, null, 0.8f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteCape1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteCape1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1L", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteCape1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Cape1R", 0.2f, null, 0.05f, null, 0.8f, null, 0.6f, null, 0.05f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteEar1LModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1L", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteEar1RModification.dynamicBoneData = new DynamicBoneData
                 (
                     "Ear1R", 0.2f, null, 0.05f, null, 0.85f, null, 0.6f, null, 0.075f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteHair1Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair1", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
                 AsrielSkinDefCuteHair2Modification.dynamicBoneData = new DynamicBoneData
                 (
                     "Hair2", 0.2f, null, 0.05f, null, 0.2f, null, 0.6f, null, 0f, null, 0f,
-                    new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f),
+                    Vector3.zero, Vector3.zero, Vector3.zero,
                     new List<DynamicBoneColliderData>(), new List<string>(), DynamicBone.FreezeAxis.None
                 );
             }

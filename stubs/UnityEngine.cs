@@ -165,6 +165,7 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public static Vector3 zero => new Vector3(0f, 0f, 0f);
     }
 
     // Reads the placeholder bundle: one asset a line, "<type> <path>", a prefab's line ending in the

@@ -675,11 +675,11 @@ namespace AsrielMage
 
             private void InitializeModifications()
             {
+                // Each Modification takes a prefab name in the bundle, the bone to attach it to,
+                // the body name, the skin name token, a number, a flag and the bundle. The same
+                // token and number must be passed again to AddModification.
                 // AsrielSkinDef
                 AsrielSkinDefTailBaseModification = new Modification("TailBase.prefab", "pelvis", "MageBody", "PELROZO_SKIN_ASRIELSKINDEF_NAME", 113, true, assetBundle);
-                // Each Modification takes a prefab name in the bundle, the bone to attach it to,
-                // the body name, the skin name token, a number, and the bundle. The same token and
-                // number must be passed again to AddModification.
                 AsrielSkinDefCape1Modification = new Modification("Cape1.prefab", "chest", "MageBody", "PELROZO_SKIN_ASRIELSKINDEF_NAME", 70, true, assetBundle);
                 AsrielSkinDefCape1LModification = new Modification("Cape1L.prefab", "clavicle.l", "MageBody", "PELROZO_SKIN_ASRIELSKINDEF_NAME", 28, true, assetBundle);
                 AsrielSkinDefCape1RModification = new Modification("Cape1R.prefab", "clavicle.r", "MageBody", "PELROZO_SKIN_ASRIELSKINDEF_NAME", 66, true, assetBundle);
